@@ -7,6 +7,79 @@ namespace PribeVio.Configurator;
 /// Once a session's language is chosen the machine runs in it end to end —
 /// every question, answer and label.
 /// </summary>
+public sealed class ConfiguratorContent
+{
+    /// <summary>Step key → that step's copy.</summary>
+    public Dictionary<string, StepCopy> Steps { get; set; } = new();
+    public LabelsCopy Labels { get; set; } = new();
+    public MigCopy Mig { get; set; } = new();
+    public TigCopy Tig { get; set; } = new();
+    public ReviewCopy Review { get; set; } = new();
+    public InstallationCopy Installation { get; set; } = new();
+    public TorchCopy Torch { get; set; } = new();
+    public ExternalAxisCopy ExternalAxis { get; set; } = new();
+    public AddonCopy Addon { get; set; } = new();
+    public SafetyCopy Safety { get; set; } = new();
+    public StandardSetCopy StandardSet { get; set; } = new();
+
+    /// <summary>Line key → the name an included line (and the integration, the licence) shows.</summary>
+    public Dictionary<string, string> Included { get; set; } = new();
+
+    /// <summary>Our own robot-support statement, shown where a vendor's claim was stripped.</summary>
+    public string RobotSupport { get; set; } = "";
+    public string FineTuning { get; set; } = "";
+
+    /// <summary>Step key → the name an unpriced line of that step goes by in the missing-price note.</summary>
+    public Dictionary<string, string> UnknownTerms { get; set; } = new();
+
+    /// <summary>Scope (a product family or a role) → feature key or name → its consequence clause.</summary>
+    public Dictionary<string, Dictionary<string, string>> FeatureNotes { get; set; } = new();
+
+    /// <summary>"scope/key" of a clause deliberately kept with no catalogue row → why.</summary>
+    public Dictionary<string, string> KnownOrphanNotes { get; set; } = new();
+
+    /// <summary>A step's copy; a fresh, empty one for a step the file does not cover.</summary>
+    public StepCopy StepCopyFor(string key) =>
+        Steps.TryGetValue(key, out var copy) ? copy : new StepCopy();
+
+    public string UnknownTermName(string stepKey, string title) =>
+        UnknownTerms.TryGetValue(stepKey, out var name) ? name : title;
+
+    /// <summary>
+    /// The clause for a feature: under the product's family, then under its role; within a scope a
+    /// key match before a name match. Empty when none is authored.
+    /// </summary>
+    public string FeatureNote(string? family, string? role, string name, string key)
+    {
+        foreach (var scope in new[] { family, role })
+        {
+            if (scope is { Length: > 0 } && FeatureNotes.TryGetValue(scope, out var notes)
+                && (notes.TryGetValue(key, out var note) || notes.TryGetValue(name, out note)))
+                return note;
+        }
+        return "";
+    }
+
+    /// <summary>Every "scope/key" clause that no product of that family or role carries as a feature key or name.</summary>
+    public IReadOnlyList<string> OrphanNoteKeys(IEnumerable<Catalog.CatalogProduct> products) =>
+        FeatureNotes.SelectMany(scope => scope.Value.Keys
+                .Where(key => !products.Any(p => (p.Family == scope.Key || p.Role == scope.Key)
+                                                 && p.Features.Any(f => f.Key == key || f.Name == key)))
+                .Select(key => $"{scope.Key}/{key}"))
+            .ToList();
+
+    public IReadOnlyList<string> UndeclaredOrphanNoteKeys(IEnumerable<Catalog.CatalogProduct> products) =>
+        OrphanNoteKeys(products).Where(key => !KnownOrphanNotes.ContainsKey(key)).ToList();
+
+    /// <summary>Declared orphans that now match a row.</summary>
+    public IReadOnlyList<string> StaleOrphanDeclarations(IEnumerable<Catalog.CatalogProduct> products)
+    {
+        var orphans = OrphanNoteKeys(products);
+        return KnownOrphanNotes.Keys.Where(key => !orphans.Contains(key)).ToList();
+    }
+}
+
+/// <summary>One step's copy.</summary>
 public sealed class StepCopy
 {
     public string RailLabel { get; set; } = "";
@@ -316,4 +389,126 @@ public sealed class EnquiryErrorCopy
     public string Reference { get; set; } = "";
     public string Unavailable { get; set; } = "";
     public string Generic { get; set; } = "";
+}
+
+/// <summary>The labels every surface shares — configurator.{lang}.yaml labels.</summary>
+public sealed class LabelsCopy
+{
+    public string From { get; set; } = "";
+    public string Net { get; set; } = "";
+    public string AwaitingPrice { get; set; } = "";
+    public string AwaitingPriceExplanation { get; set; } = "";
+    /// <summary>Role → the explanation authored for a product of that role.</summary>
+    public Dictionary<string, string> AwaitingPriceExplanationByRole { get; set; } = new();
+    public string NotInThisCurrency { get; set; } = "";
+    /// <summary>Carries one <c>{0}</c>: the currencies the line is priced in.</summary>
+    public string NotInThisCurrencyExplanation { get; set; } = "";
+    public string NotSupplied { get; set; } = "";
+    public string NoCharge { get; set; } = "";
+    public string QuotedPerProject { get; set; } = "";
+    public string AskForPriceCta { get; set; } = "";
+    public string MissingPrice { get; set; } = "";
+    public string OneTimeTotal { get; set; } = "";
+    public string WholeConfigurationQuoted { get; set; } = "";
+    public string DefaultedLine { get; set; } = "";
+    public string Specification { get; set; } = "";
+    public string ExplainProperty { get; set; } = "";
+    public string UntranslatedShort { get; set; } = "";
+    public string LabelsUntranslatedShort { get; set; } = "";
+    public string ShareTitle { get; set; } = "";
+    public string ShareHint { get; set; } = "";
+    public string LeadTime { get; set; } = "";
+    /// <summary>Carries one <c>{0}</c>: the days, one figure or a band.</summary>
+    public string LeadTimeDays { get; set; } = "";
+    /// <summary>Carries one <c>{0}</c>: the camera's tested top.</summary>
+    public string VisionTestedTo { get; set; } = "";
+    /// <summary>Carries one <c>{0}</c>: the camera's tested floor.</summary>
+    public string VisionFloor { get; set; } = "";
+
+    public string AwaitingPriceExplanationFor(string? role) =>
+        role is not null && AwaitingPriceExplanationByRole.TryGetValue(role, out var text) ? text : AwaitingPriceExplanation;
+
+    public string NotInThisCurrencyExplanationFor(IEnumerable<string> currencies) =>
+        string.Format(System.Globalization.CultureInfo.InvariantCulture, NotInThisCurrencyExplanation, string.Join(", ", currencies));
+}
+
+/// <summary>The installation line and its site question — configurator.{lang}.yaml installation.</summary>
+public sealed class InstallationCopy
+{
+    public string LineTitle { get; set; } = "";
+    public string Title { get; set; } = "";
+    public string Lead { get; set; } = "";
+    public string ConditionsTitle { get; set; } = "";
+    public List<string> Conditions { get; set; } = new();
+    public string ConditionOwnEquipment { get; set; } = "";
+    public string QuestionLabel { get; set; } = "";
+    /// <summary>In the order of <see cref="StationSelection.SiteAnswers"/>.</summary>
+    public List<string> Answers { get; set; } = new();
+    public string SurveyNote { get; set; } = "";
+    public string QuotedNote { get; set; } = "";
+
+    public string Answer(int index) =>
+        index >= 0 && index < Answers.Count ? Answers[index] : "";
+}
+
+/// <summary>The recurring addon's words — configurator.{lang}.yaml addon.</summary>
+public sealed class AddonCopy
+{
+    public string BlockTitle { get; set; } = "";
+    public string Name { get; set; } = "";
+    public string Remove { get; set; } = "";
+    /// <summary>Period (<c>month</c>) → the words after a per-period figure.</summary>
+    public Dictionary<string, string> Per { get; set; } = new();
+    /// <summary>Carries one <c>{0}</c>: the months.</summary>
+    public string MinimumTerm { get; set; } = "";
+    /// <summary>Carries <c>{0}</c>, the invoiced amount, and <c>{1}</c>, the months it covers.</summary>
+    public string Billed { get; set; } = "";
+    /// <summary>Carries <c>{0}</c>, the prepaid amount, and <c>{1}</c>, the months it covers.</summary>
+    public string Prepaid { get; set; } = "";
+
+    /// <summary>The names of the strings an offer of this shape needs and this language lacks.</summary>
+    public IReadOnlyList<string> Missing(string per, int billedMonths, int? coverageMonths)
+    {
+        var missing = new List<string>();
+        if (!Per.TryGetValue(per, out var word) || word.Length == 0) missing.Add($"per.{per}");
+        if (Billed.Length == 0) missing.Add("billed");
+        if (coverageMonths is not null && Prepaid.Length == 0) missing.Add("prepaid");
+        return missing;
+    }
+}
+
+/// <summary>The safety addendum — configurator.{lang}.yaml safety.</summary>
+public sealed class SafetyCopy
+{
+    public string Title { get; set; } = "";
+    public string Intro { get; set; } = "";
+    public List<SafetyItem> Items { get; set; } = new();
+    public string OwnRobotIntro { get; set; } = "";
+    public List<SafetyItem> OwnRobotItems { get; set; } = new();
+
+    public bool HasContent => Title.Length > 0 && Items.Count > 0;
+
+    public string IntroFor(bool ownRobot) => ownRobot ? OwnRobotIntro : Intro;
+
+    public IEnumerable<SafetyItem> ItemsFor(bool ownRobot) => ownRobot ? Items.Concat(OwnRobotItems) : Items;
+}
+
+public sealed class SafetyItem
+{
+    public string Label { get; set; } = "";
+    public string Text { get; set; } = "";
+}
+
+/// <summary>The standard set's block on the camera step — configurator.{lang}.yaml standard_set.</summary>
+public sealed class StandardSetCopy
+{
+    public string Title { get; set; } = "";
+    public string ContentsLabel { get; set; } = "";
+    public List<StandardSetItem> Items { get; set; } = new();
+}
+
+public sealed class StandardSetItem
+{
+    public string Title { get; set; } = "";
+    public string Note { get; set; } = "";
 }

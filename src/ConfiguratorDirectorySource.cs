@@ -16,6 +16,13 @@ namespace PribeVio.Configurator;
 /// </summary>
 public sealed class ConfiguratorContentException : InvalidOperationException
 {
+    public ConfiguratorContentException(string path, string reason, Exception? inner = null)
+        : base($"{reason}: {path}", inner)
+    {
+        Path = path;
+        Reason = reason;
+    }
+
     /// <summary>Absolute path of the offending content file.</summary>
     public string Path { get; }
     /// <summary>Why the file could not be used — not found, empty, or malformed.</summary>

@@ -305,17 +305,17 @@ public sealed class StationBuilder {
 		var line = new StationLine(
 			StepKey: step.Key,
 			OptionKey: option.Key,
-			RailLabel: stepCopy.RailLabel,
-			Name: string.IsNullOrWhiteSpace(optionCopy.Name) ? (specProduct?.Name ?? option.Key) : optionCopy.Name,
-			Sub: string.IsNullOrWhiteSpace(optionCopy.Sub) ? null : optionCopy.Sub,
+			Kind: stepCopy.RailLabel,
+			Title: string.IsNullOrWhiteSpace(optionCopy.Name) ? (specProduct?.Name ?? option.Key) : optionCopy.Name,
+			Subtitle: string.IsNullOrWhiteSpace(optionCopy.Sub) ? null : optionCopy.Sub,
 			Lead: string.IsNullOrWhiteSpace(optionCopy.Lead) ? null : optionCopy.Lead,
 			Amount: amount,
 			PriceState: state,
 			Product: specProduct,
 			Specs: specs,
 			Description: DescriptionOf(specProduct, structure, content),
-			ResolvedMachine: null,
-			FreeText: FreeTextOf(option, selection)) {
+			Resolution: null,
+			FreeTextValue: FreeTextOf(option, selection)) {
 			// `also_spec_products:`: further tools sold with this line. FR-25.26.
 			Companions = CompanionSpecs(option, structure, catalog, content),
 			Identity = IdentityRows(step.Role, specs, structure),
@@ -371,16 +371,16 @@ public sealed class StationBuilder {
 		return new StationLine(
 			StepKey: step.Key,
 			OptionKey: option.Key,
-			RailLabel: stepCopy.RailLabel,
-			Name: product?.Name ?? model?.Name ?? optionCopy.Name,
-			Sub: string.IsNullOrWhiteSpace(optionCopy.Sub) ? null : optionCopy.Sub,
+			Kind: stepCopy.RailLabel,
+			Title: product?.Name ?? model?.Name ?? optionCopy.Name,
+			Subtitle: string.IsNullOrWhiteSpace(optionCopy.Sub) ? null : optionCopy.Sub,
 			Lead: string.IsNullOrWhiteSpace(optionCopy.Lead) ? null : optionCopy.Lead,
 			Amount: amount,
 			PriceState: state,
 			Product: product,
 			Specs: specs,
 			Description: DescriptionOf(product, structure, content),
-			ResolvedMachine: new MachineResolution(
+			Resolution: new MachineResolution(
 				Letter: letter,
 				LetterMeaning: content.Mig.LetterMeaning(letter),
 				Frame: selection.MigFrame,
@@ -413,16 +413,16 @@ public sealed class StationBuilder {
 		return new StationLine(
 			StepKey: step.Key,
 			OptionKey: option.Key,
-			RailLabel: stepCopy.RailLabel,
-			Name: product?.Name ?? model?.Name ?? optionCopy.Name,
-			Sub: string.IsNullOrWhiteSpace(optionCopy.Sub) ? null : optionCopy.Sub,
+			Kind: stepCopy.RailLabel,
+			Title: product?.Name ?? model?.Name ?? optionCopy.Name,
+			Subtitle: string.IsNullOrWhiteSpace(optionCopy.Sub) ? null : optionCopy.Sub,
 			Lead: string.IsNullOrWhiteSpace(optionCopy.Lead) ? null : optionCopy.Lead,
 			Amount: amount,
 			PriceState: state,
 			Product: product,
 			Specs: specs,
 			Description: DescriptionOf(product, structure, content),
-			ResolvedMachine: new MachineResolution(
+			Resolution: new MachineResolution(
 				Letter: null,
 				LetterMeaning: null,
 				Frame: selection.TigFrame,
@@ -462,16 +462,16 @@ public sealed class StationBuilder {
 		return new StationLine(
 				StepKey: "included",
 				OptionKey: included.Key,
-				RailLabel: "",
-				Name: name,
-				Sub: null,
+				Kind: "",
+				Title: name,
+				Subtitle: null,
 				Lead: null,
 				Amount: amount,
 				PriceState: state,
 				Product: product,
 				Specs: Specs(product is not null ? [product] : [], content, catalog),
 				Description: null,
-				ResolvedMachine: null) {
+				Resolution: null) {
 			PriceProductId = included.Product,
 			PricedInCurrencies = pricedIn,
 			LeadTime = catalog.LeadTime(included.Product),
@@ -524,16 +524,16 @@ public sealed class StationBuilder {
 		return new StationLine(
 				StepKey: "included",
 				OptionKey: structure.Integration.Key,
-				RailLabel: "",
-				Name: name,
-				Sub: null,
+				Kind: "",
+				Title: name,
+				Subtitle: null,
 				Lead: null,
 				Amount: amount,
 				PriceState: state,
 				Product: product,
 				Specs: Specs(product is not null ? [product] : [], content, catalog),
 				Description: null,
-				ResolvedMachine: null) {
+				Resolution: null) {
 			PriceProductId = productId,
 			PricedInCurrencies = pricedIn,
 			LeadTime = catalog.LeadTime(productId),
@@ -562,16 +562,16 @@ public sealed class StationBuilder {
 		return new StationLine(
 				StepKey: "included",
 				OptionKey: "license",
-				RailLabel: "",
-				Name: note,
-				Sub: item.SubLabel,
+				Kind: "",
+				Title: note,
+				Subtitle: item.SubLabel,
 				Lead: null,
 				Amount: item.Amount,
 				PriceState: LinePrice.Priced,
 				Product: product,
 				Specs: Specs(product is not null ? [product] : [], content, catalog),
 				Description: null,
-				ResolvedMachine: null) {
+				Resolution: null) {
 			PriceProductId = item.ProductId,
 			LeadTime = catalog.LeadTime(item.ProductId),
 			ImagePath = _images.Find(item.ProductId),
@@ -666,8 +666,8 @@ public sealed class StationBuilder {
 		return new RecurringOffer(
 				ProductId: productId, Amount: net, Currency: currency,
 				Per: recurrence.Per, MinimumTermMonths: addon.MinimumTermMonths,
-				TotalNet: totalNet, InvoiceMonths: billingTerm.Months,
-				PrepaidTotal: prepaidTotal, CoverageMonths: coverageMonths);
+				BilledAmount: totalNet, BilledMonths: billingTerm.Months,
+				PrepaidAmount: prepaidTotal, PrepaidMonths: coverageMonths);
 
 		// `reason` says why only; the warning adds the product, language, currency and digest. The
 		// dedup key names the concrete condition, so each one is written once, not on every visit.
@@ -720,7 +720,7 @@ public sealed class StationBuilder {
 		}
 
 		// FR-14.4: a quoted site has no figure on this page — never a 0 (§11).
-		var quoted = selection.Site == InstallationSite.Quoted;
+		var quoted = selection.Site == SiteCondition.NotMet;
 
 		var product = catalog.Product(declared.Product);
 
@@ -746,16 +746,16 @@ public sealed class StationBuilder {
 		var line = new StationLine(
 				StepKey: declared.Key,
 				OptionKey: StationSelection.SiteName(selection.Site),
-				RailLabel: "",
-				Name: title,
-				Sub: null,
+				Kind: "",
+				Title: title,
+				Subtitle: null,
 				Lead: null,
 				Amount: amount,
 				PriceState: state,
 				Product: product,
 				Specs: Specs(product is not null ? [product] : [], content, catalog),
 				Description: null,
-				ResolvedMachine: null) {
+				Resolution: null) {
 			PriceProductId = declared.Product,
 			PricedInCurrencies = pricedIn,
 			LeadTime = catalog.LeadTime(declared.Product),
@@ -866,16 +866,16 @@ public sealed class StationBuilder {
 		return new StationLine(
 				StepKey: torch.Key,
 				OptionKey: selection.Torch ? variant.Key : "off",
-				RailLabel: selection.Torch ? title : "",
-				Name: selection.Torch ? noun : title,
-				Sub: null,
+				Kind: selection.Torch ? title : "",
+				Title: selection.Torch ? noun : title,
+				Subtitle: null,
 				Lead: null,
 				Amount: amount,
 				PriceState: state,
 				Product: product,
 				Specs: [],
 				Description: null,
-				ResolvedMachine: null) {
+				Resolution: null) {
 				IsTorch = true,
 				PriceProductId = variant.Product,
 				PricedInCurrencies = pricedIn,
@@ -887,23 +887,23 @@ public sealed class StationBuilder {
 				// §4: the detail the flyout reads from — the chosen variant, the angle and the offered variants.
 				TorchDetail = selection.Torch
 					? new TorchLineDetail(
-						Variant: variant.Key,
+						VariantKey: variant.Key,
 						Angle: angle,
 						AngleIdentity: TorchCopy.WithDegrees(content.Torch.AngleIdentity, angle),
-						DefaultAngle: torch.Angle.Default,
-						MinAngle: torch.Angle.Min,
-						MaxAngle: torch.Angle.Max,
+						AngleDefault: torch.Angle.Default,
+						AngleMin: torch.Angle.Min,
+						AngleMax: torch.Angle.Max,
 						// Only what the page OFFERS — and the chosen one is always among them.
-						Variants: offered.Select(v => {
+						Choices: offered.Select(v => {
 							var name  = content.Torch.VariantName(v.Key);
 							// A variant priced only in another currency, or awaiting a price,
 							// shows no amount in the choice list.
 							var price = PriceOf(v.Product, null, false, catalog, selection.Currency);
 							return new TorchVariantChoice(
 								Key: v.Key,
-								Name: name is { Length: > 0 } ? name : v.Key,
+								Label: name is { Length: > 0 } ? name : v.Key,
 								Amount: price.State == LinePrice.Priced ? price.Amount : null,
-								Chosen: ReferenceEquals(v, variant));
+								Selected: ReferenceEquals(v, variant));
 						}).ToList())
 					: null
 			};
@@ -1340,9 +1340,9 @@ public sealed class StationBuilder {
 		return new StationLine(
 				StepKey: step.Key,
 				OptionKey: option.Key,
-				RailLabel: stepCopy.RailLabel,
-				Name: optionCopy.Name is { Length: > 0 } ? optionCopy.Name : option.Key,
-				Sub: null,
+				Kind: stepCopy.RailLabel,
+				Title: optionCopy.Name is { Length: > 0 } ? optionCopy.Name : option.Key,
+				Subtitle: null,
 				Lead: FormatLengths(optionCopy.Lead, [.. track.Sections.Select(s => s.LengthM)], track.MaxLengthM),
 				Amount: total,
 				PriceState: state,
@@ -1350,7 +1350,7 @@ public sealed class StationBuilder {
 				Product: null,
 				Specs: [],
 				Description: null,
-				ResolvedMachine: null) {
+				Resolution: null) {
 				Track = tq,
 				PricedInCurrencies = pricedIn,
 				// A track is built per order, so there is no single picture to look up (FR-25.17).
@@ -1462,16 +1462,16 @@ public sealed class StationBuilder {
 		return new StationLine(
 				StepKey: step.Key,
 				OptionKey: option.Key,
-				RailLabel: stepCopy.RailLabel,
-				Name: NameOf(chosen),
-				Sub: directionList.Count > 0 ? string.Join(" · ", directionList) : null,
+				Kind: stepCopy.RailLabel,
+				Title: NameOf(chosen),
+				Subtitle: directionList.Count > 0 ? string.Join(" · ", directionList) : null,
 				Lead: string.IsNullOrWhiteSpace(optionCopy.Lead) ? null : optionCopy.Lead,
 				Amount: amount,
 				PriceState: state,
 				Product: product,
 				Specs: [],
 				Description: null,
-				ResolvedMachine: null) {
+				Resolution: null) {
 				Identity = identityRows,
 				RotaryChoices = choices,
 				PriceProductId = chosen.Product,

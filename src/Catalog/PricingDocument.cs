@@ -123,6 +123,9 @@ public sealed class PublishedPrice
     public decimal? Net =>
         decimal.TryParse(Amount, NumberStyles.Number, CultureInfo.InvariantCulture, out var net) ? net : null;
 
+    /// <summary>The figure parses.</summary>
+    public bool IsAvailable => Net is not null;
+
     /// <summary>Only present when <see cref="Origin"/> is <c>converted</c>.</summary>
     public FxStamp? Fx { get; init; }
 

@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using PribeVio.Configurator.Resources;
 
 namespace PribeVio.Configurator.Components;
 
