@@ -33,11 +33,10 @@ public sealed record StationLine(
     public string? HeroImagePath { get; init; }
     public bool MissingRequiredFreeText { get; init; }
     /// <summary>
-    /// A line counts as unpriced while its price is awaited, missing in this currency, or not
-    /// supplied; only Priced carries a figure, so other states fall in neither group.
+    /// A line counts as unpriced while its price is awaited or missing in this currency; a line not
+    /// supplied, at no charge or quoted per project is not a missing price.
     /// </summary>
-    public bool IsUnpriced => PriceState is LinePrice.AwaitingPrice or LinePrice.NotPricedInThisCurrency
-        or LinePrice.NotSupplied;
+    public bool IsUnpriced => PriceState is LinePrice.AwaitingPrice or LinePrice.NotPricedInThisCurrency;
     public IReadOnlyList<SpecRow> Identity { get; init; } = Array.Empty<SpecRow>();
     public bool IsTorch { get; init; }
     public TrackQuote? Track { get; init; }
