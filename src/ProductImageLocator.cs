@@ -17,8 +17,7 @@ public sealed class ProductImageLocator : IProductImageLocator
     public string? Find(string? productId)
     {
         if (string.IsNullOrEmpty(productId)) return null;
-        var path = Extensions.Select(e => $"/images/products/{productId}{e}")
-            .FirstOrDefault(p => _environment.WebRootFileProvider.GetFileInfo(p).Exists);
-        return path;
+        return Extensions.Select(e => $"/images/products/{productId}{e}")
+            .FirstOrDefault(path => _environment.WebRootFileProvider.GetFileInfo(path).Exists);
     }
 }

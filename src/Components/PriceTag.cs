@@ -22,7 +22,6 @@ public class PriceTag : ComponentBase
     {
         builder.OpenElement(0, "span");
         builder.AddAttribute(1, "class", Class);
-        builder.AddAttribute(2, "data-price-state", State.ToString());
         // A priced state without a figure has none to show, so it reads as awaiting one.
         if (State == LinePrice.Priced && Amount is { } amount)
         {
