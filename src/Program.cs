@@ -8,9 +8,7 @@ builder.Services.AddRazorComponents();
 builder.Services.AddSingleton<ICatalogService, CatalogService>();
 // The same docs path the catalogue service reads, resolved against the content root.
 builder.Services.AddSingleton<IConfiguratorSource>(services => new ConfiguratorDirectorySource(
-    Path.Combine(services.GetRequiredService<IWebHostEnvironment>().ContentRootPath,
-        services.GetRequiredService<IConfiguration>().GetValue<string>("Content:DocsPath")
-        ?? throw new InvalidOperationException("Content:DocsPath is required")),
+    CatalogService.ResolveDocsPath(services.GetRequiredService<IConfiguration>(), services.GetRequiredService<IWebHostEnvironment>()),
     services.GetRequiredService<ILoggerFactory>(),
     services.GetRequiredService<ICatalogService>(),
     null));

@@ -60,7 +60,7 @@ public sealed class CatalogService : ICatalogService
         _logger.LogInformation("Catalog artifacts path: {Path}", _generatedPath);
     }
 
-    private static string ResolveDocsPath(IConfiguration configuration, IWebHostEnvironment environment)
+    internal static string ResolveDocsPath(IConfiguration configuration, IWebHostEnvironment environment)
     {
         var path = configuration.GetValue<string>("Content:DocsPath")
                    ?? throw new InvalidOperationException("Content:DocsPath is required");
