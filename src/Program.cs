@@ -31,4 +31,8 @@ app.MapPost("/configurator/refresh", (IConfiguratorSource source, ICatalogServic
 
 app.MapRazorComponents<App>();
 
+// The price list is built before the site listens, so a deployment with no price source refuses to
+// start with the price list's own message instead of answering every page with an error.
+_ = app.Services.GetRequiredService<IConfiguratorSource>().VisionPrices;
+
 app.Run();

@@ -58,6 +58,18 @@ public class PageTests(Site site) : IClassFixture<Site>
     }
 
     [Fact]
+    public void A_site_with_no_price_source_does_not_start()
+    {
+        var docs = Content.Copy();
+        File.Delete(Path.Combine(docs, "pricing.yaml"));
+        File.Delete(Path.Combine(docs, "generated", "pricing.yaml"));
+        using var copy = new Site { DocsPath = docs };
+
+        var refused = Assert.Throws<ConfiguratorContentException>(() => copy.CreateClient());
+        Assert.StartsWith("No price source", refused.Reason);
+    }
+
+    [Fact]
     public async Task Refresh_signal_picks_up_a_new_published_price()
     {
         var docs = Content.Copy();

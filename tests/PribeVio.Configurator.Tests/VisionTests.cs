@@ -1,5 +1,3 @@
-using Microsoft.Extensions.Logging.Abstractions;
-
 namespace PribeVio.Configurator.Tests;
 
 /// <summary>The vision price list, the vision quote and the offer's own rules.</summary>
@@ -34,11 +32,6 @@ public class VisionTests
         prices.Reload();
         Assert.Equal(4700, prices.GetRawPriceIn("VIS-CAM-S", "EUR"));
     }
-
-    [Fact]
-    public void No_price_source_at_all_refuses_to_start() =>
-        Assert.Throws<ConfiguratorContentException>(() =>
-            new VisionPriceList(Directory.CreateTempSubdirectory("prices-").FullName, NullLogger.Instance));
 
     [Fact]
     public void An_instalment_rounds_to_whole_units_and_an_unquoted_currency_throws()
