@@ -1313,8 +1313,8 @@ public sealed class StationBuilder {
 		// Amount over what IS priced. Unpriced parts add zero (constraint C-2), and the state names
 		// why the rest is missing rather than presenting a partial sum as a total.
 		var priced        = supplied.Where(p => p.IsPriced).ToList();
-		// Each part's Amount is summed without multiplying by Count, so two sections at 100 each
-		// add 100, not 200.
+		// Each part's Amount is already its unit price times its Count, so two sections at 100
+		// each add 200.
 		var total         = priced.Count > 0 ? (decimal?)priced.Sum(p => p.Amount ?? 0m) : null;
 		IReadOnlyList<string> pricedIn = [];
 		LinePrice state;

@@ -264,9 +264,8 @@ public sealed record StationSelection(
         if (string.IsNullOrWhiteSpace(value)) return fallback;
         // Matches NoMonitor case-insensitively and always returns the lower-case form.
         if (string.Equals(value, "none", StringComparison.OrdinalIgnoreCase)) return "none";
-        // An unrecognised monitor size becomes "none" rather than the fallback, so a bad value
-        // turns the screen off.
-        return MonitorSizes.FirstOrDefault(s => string.Equals(s, value, StringComparison.OrdinalIgnoreCase)) ?? "none";
+        // An unrecognised monitor size keeps the fallback, like every other unknown value.
+        return MonitorSizes.FirstOrDefault(s => string.Equals(s, value, StringComparison.OrdinalIgnoreCase)) ?? fallback;
     }
 
     // Three values. Unknown input keeps the fallback.

@@ -16,7 +16,7 @@ public static class VendorCopy
     /// parenthesis or the end of the text.
     /// </summary>
     private static readonly Regex DanglingSeparators = new(
-        @"[ \t]*([—–\-·,:;]+[ \t]*)+(?=[.,;)]|$)", RegexOptions.Compiled);
+        @"[ \t]*[—–\-·,:;][—–\-·,:; \t]*(?=[.,;)]|$)", RegexOptions.Compiled);
 
     private static readonly Regex ExcessWhitespace = new(@"[ \t]{2,}", RegexOptions.Compiled);
 

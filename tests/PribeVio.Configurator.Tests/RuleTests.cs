@@ -49,6 +49,10 @@ public class RuleTests
         Assert.Equal(("Arm for welding cells.", true),
             VendorCopy.Sanitise("Arm for welding cells, certified for every robot.", ["every robot", "Certified for every robot"]));
         Assert.Equal(("Plain text, kept", false), VendorCopy.Sanitise("  Plain text, kept ", ["absent"]));
+        // A long run of separators before a letter is left as it is, and at once.
+        var run = Task.Run(() => VendorCopy.Sanitise("Arm ACME " + new string('-', 40) + "x", ["ACME"]));
+        Assert.True(run.Wait(TimeSpan.FromSeconds(10)));
+        Assert.Equal(("Arm " + new string('-', 40) + "x", true), run.Result);
     }
 
     [Fact]

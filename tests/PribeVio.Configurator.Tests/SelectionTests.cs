@@ -18,8 +18,7 @@ public class SelectionTests
         Assert.Equal(400, odd.MigFrame);
         Assert.Equal("Pro", odd.MigSeries);
         Assert.Equal("cloud", odd.License);
-        // An unknown monitor size turns the screen off rather than keeping the default.
-        Assert.Equal("none", odd.Monitor);
+        Assert.Equal(defaults.Monitor, odd.Monitor);
     }
 
     [Fact]
