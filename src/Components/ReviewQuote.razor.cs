@@ -1,8 +1,6 @@
-#pragma warning disable BL0006
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.CompilerServices;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 
@@ -46,7 +44,7 @@ public class ReviewQuote : StepComponentBase
                 // Invariant culture keeps the template's placeholder handling independent of the
                 // page language. The template takes requested, maximum and reset lengths as {0},
                 // {1} and {2}, in that order.
-                __builder.AddContent(14, string.Format(System.Globalization.CultureInfo.InvariantCulture, text, (object?)trackReset.RequestedM, (object?)trackReset.MaxM, (object?)trackReset.ResetM));
+                __builder.AddContent(14, string.Format(System.Globalization.CultureInfo.InvariantCulture, text, trackReset.RequestedM, trackReset.MaxM, trackReset.ResetM));
                 __builder.CloseElement();
             }
         }
@@ -56,7 +54,7 @@ public class ReviewQuote : StepComponentBase
             // When a vision quote is present, the camera line shows the vision equipment total
             // instead of its own amount and is followed by the equipment breakdown and licence
             // rows. Without Vision the camera line renders like any other line.
-            bool brainFirmware = Vision != null && line.StepKey == "camera";
+            bool visionCamera = Vision != null && line.StepKey == "camera";
             // A line with a track, a known price state and a positive amount is shown as a "from"
             // price and forced to Priced. A zero or negative amount keeps the line's own state and
             // no "from" prefix.
@@ -82,12 +80,10 @@ public class ReviewQuote : StepComponentBase
             // A dropped torch stays in the list but is struck through and muted, so the buyer can
             // still see what was removed and restore it.
             __builder.AddAttribute(27, "class", "text-rw-text-secondary min-w-0 " + ((line.IsTorch && !line.IsTorchKept) ? "line-through text-rw-text-muted" : ""));
-            RenderTreeBuilder obj = __builder;
-            int num = 28;
             string freeTextValue = line.FreeTextValue;
             // Free-text input, when present and non-empty, replaces the catalogue title for this
             // line.
-            obj.AddContent(num, (freeTextValue != null && freeTextValue.Length > 0) ? freeTextValue : line.Title);
+            __builder.AddContent(28, (freeTextValue != null && freeTextValue.Length > 0) ? freeTextValue : line.Title);
             if (line.IsTorchKept)
             {
                 string marker = Copy.Torch.Marker;
@@ -103,33 +99,32 @@ public class ReviewQuote : StepComponentBase
             __builder.CloseElement();
             __builder.AddMarkupContent(33, "\n                    ");
             __builder.OpenComponent<PriceTag>(34);
-            __builder.AddComponentParameter(35, "Copy", RuntimeHelpers.TypeCheck(Copy));
+            __builder.AddComponentParameter(35, "Copy", Copy);
             // The forced Priced state must agree with ShowFrom; passing the line's raw state here
             // would let a track line render as unpriced while still showing "from".
-            __builder.AddComponentParameter(36, "State", RuntimeHelpers.TypeCheck(trackFrom ? LinePrice.Priced : line.PriceState));
-            __builder.AddComponentParameter(37, "ShowFrom", RuntimeHelpers.TypeCheck(trackFrom));
+            __builder.AddComponentParameter(36, "State", trackFrom ? LinePrice.Priced : line.PriceState);
+            __builder.AddComponentParameter(37, "ShowFrom", trackFrom);
             // The vision total overrides line.Amount only for the camera line. Every other line
             // passes its nullable amount through unchanged, so a null amount still reaches
             // PriceTag.
-            __builder.AddComponentParameter(38, "Amount", RuntimeHelpers.TypeCheck(brainFirmware ? new decimal?(Vision!.EquipmentTotal) : line.Amount));
-            __builder.AddComponentParameter(39, "Currency", RuntimeHelpers.TypeCheck(Quote.Currency));
-            __builder.AddComponentParameter(40, "Language", RuntimeHelpers.TypeCheck(Language));
-            __builder.AddComponentParameter(41, "ShowNet", RuntimeHelpers.TypeCheck(value: false));
+            __builder.AddComponentParameter(38, "Amount", visionCamera ? Vision!.EquipmentTotal : line.Amount);
+            __builder.AddComponentParameter(39, "Currency", Quote.Currency);
+            __builder.AddComponentParameter(40, "Language", Language);
+            __builder.AddComponentParameter(41, "ShowNet", false);
             __builder.AddComponentParameter(42, "Class", "font-mono shrink-0");
             __builder.CloseComponent();
             __builder.CloseElement();
             // Identity rows plus the torch angle, if any, are joined into one muted line. Empty
             // angle text is skipped so no stray separator appears, and an empty list renders
             // nothing.
-            List<string> list = line.Identity.Select((SpecRow s) => s.Display).ToList();
+            List<string> list = line.Identity.Select(s => s.Display).ToList();
             TorchLineDetail? torchDetail = line.TorchDetail;
-            string text2;
             if (torchDetail != null)
             {
-                text2 = torchDetail.AngleIdentity;
-                if (text2 != null && text2.Length > 0)
+                string angleIdentity = torchDetail.AngleIdentity;
+                if (angleIdentity != null && angleIdentity.Length > 0)
                 {
-                    list.Add(text2);
+                    list.Add(angleIdentity);
                 }
             }
             if (list.Count > 0)
@@ -151,23 +146,23 @@ public class ReviewQuote : StepComponentBase
                 // Track parts with a zero or negative count are left out. The carriage is listed
                 // without a multiplier, so e.g. 3 rails read "Rail × 3" but the carriage reads
                 // just its label.
-                foreach (TrackPart item in track.Parts.Where((TrackPart p) => p.Count > 0))
+                foreach (TrackPart part in track.Parts.Where(p => p.Count > 0))
                 {
                     __builder.OpenElement(51, "div");
-                    __builder.AddAttribute(52, "data-review-track-part", item.Key);
+                    __builder.AddAttribute(52, "data-review-track-part", part.Key);
                     __builder.AddAttribute(53, "class", "flex justify-between gap-4 py-0.5 pl-4 text-xs text-rw-text-muted");
                     __builder.OpenElement(54, "span");
                     __builder.AddAttribute(55, "class", "min-w-0");
-                    __builder.AddContent(56, (item.Key == "carriage") ? item.Label : $"{item.Label} × {item.Count}");
+                    __builder.AddContent(56, (part.Key == "carriage") ? part.Label : $"{part.Label} × {part.Count}");
                     __builder.CloseElement();
                     __builder.AddMarkupContent(57, "\n                                ");
                     __builder.OpenComponent<PriceTag>(58);
-                    __builder.AddComponentParameter(59, "Copy", RuntimeHelpers.TypeCheck(Copy));
-                    __builder.AddComponentParameter(60, "State", RuntimeHelpers.TypeCheck(item.State));
-                    __builder.AddComponentParameter(61, "Amount", RuntimeHelpers.TypeCheck(item.Amount));
-                    __builder.AddComponentParameter(62, "Currency", RuntimeHelpers.TypeCheck(Quote.Currency));
-                    __builder.AddComponentParameter(63, "Language", RuntimeHelpers.TypeCheck(Language));
-                    __builder.AddComponentParameter(64, "ShowNet", RuntimeHelpers.TypeCheck(value: false));
+                    __builder.AddComponentParameter(59, "Copy", Copy);
+                    __builder.AddComponentParameter(60, "State", part.State);
+                    __builder.AddComponentParameter(61, "Amount", part.Amount);
+                    __builder.AddComponentParameter(62, "Currency", Quote.Currency);
+                    __builder.AddComponentParameter(63, "Language", Language);
+                    __builder.AddComponentParameter(64, "ShowNet", false);
                     __builder.AddComponentParameter(65, "Class", "font-mono shrink-0");
                     __builder.CloseComponent();
                     __builder.CloseElement();
@@ -176,30 +171,29 @@ public class ReviewQuote : StepComponentBase
             if (line.IsTorch)
             {
                 bool kept = line.IsTorchKept;
-                string text3 = (kept ? Copy.Torch.AutoNote : Copy.Torch.RemovedNote);
-                string text4 = (kept ? Copy.Torch.Remove : Copy.Torch.Restore);
-                TorchLineDetail? torchDetail2 = line.TorchDetail;
+                string note = (kept ? Copy.Torch.AutoNote : Copy.Torch.RemovedNote);
+                string toggle = (kept ? Copy.Torch.Remove : Copy.Torch.Restore);
                 // The toggle link keeps the torch detail's variant and angle in the selection, so
                 // removing and then restoring the torch returns the same variant. Both branches
                 // pin the step to Review so the buyer stays on this page.
-                StationSelection torchSelection = ((torchDetail2 != null) ? (Selection with
+                StationSelection torchSelection = ((torchDetail != null) ? (Selection with
                 {
-                    TorchVariant = torchDetail2.VariantKey,
-                    TorchAngle = torchDetail2.Angle,
+                    TorchVariant = torchDetail.VariantKey,
+                    TorchAngle = torchDetail.Angle,
                     Step = ConfiguratorStep.Review
                 }) : (Selection with
                 {
                     Step = ConfiguratorStep.Review
                 }));
-                if (text3 != null && text3.Length > 0)
+                if (note != null && note.Length > 0)
                 {
                     __builder.OpenElement(66, "p");
                     __builder.AddAttribute(67, "data-review-torch-note", kept ? "auto" : "removed");
                     __builder.AddAttribute(68, "class", "text-xs text-rw-text-muted leading-relaxed mt-1 max-w-[70ch]");
-                    __builder.AddContent(69, text3);
+                    __builder.AddContent(69, note);
                     __builder.CloseElement();
                 }
-                if (text4 != null && text4.Length > 0)
+                if (toggle != null && toggle.Length > 0)
                 {
                     __builder.OpenElement(70, "a");
                     __builder.AddAttribute(71, "data-review-torch-toggle", kept ? "remove" : "restore");
@@ -216,14 +210,14 @@ public class ReviewQuote : StepComponentBase
                     })));
                     __builder.AddEventPreventDefaultAttribute(74, "onclick", Interactive);
                     __builder.AddAttribute(75, "class", "inline-block mt-2 text-xs text-rw-text-muted hover:text-rw-text underline decoration-dotted");
-                    __builder.AddContent(76, text4);
+                    __builder.AddContent(76, toggle);
                     __builder.CloseElement();
                 }
             }
             __builder.CloseElement();
             // Lines other than the camera line end here. The vision equipment and licence rows are
             // emitted right after the camera line, not at the end of the list.
-            if (!brainFirmware)
+            if (!visionCamera)
             {
                 continue;
             }
@@ -259,12 +253,12 @@ public class ReviewQuote : StepComponentBase
                 __builder.CloseElement();
                 __builder.AddMarkupContent(93, "\n                            ");
                 __builder.OpenComponent<PriceTag>(94);
-                __builder.AddComponentParameter(95, "Copy", RuntimeHelpers.TypeCheck(Copy));
-                __builder.AddComponentParameter(96, "State", RuntimeHelpers.TypeCheck(LinePrice.Priced));
-                __builder.AddComponentParameter(97, "Amount", RuntimeHelpers.TypeCheck(new decimal?(license.Amount)));
-                __builder.AddComponentParameter(98, "Currency", RuntimeHelpers.TypeCheck(Quote.Currency));
-                __builder.AddComponentParameter(99, "Language", RuntimeHelpers.TypeCheck(Language));
-                __builder.AddComponentParameter(100, "ShowNet", RuntimeHelpers.TypeCheck(value: false));
+                __builder.AddComponentParameter(95, "Copy", Copy);
+                __builder.AddComponentParameter(96, "State", LinePrice.Priced);
+                __builder.AddComponentParameter(97, "Amount", (decimal?)license.Amount);
+                __builder.AddComponentParameter(98, "Currency", Quote.Currency);
+                __builder.AddComponentParameter(99, "Language", Language);
+                __builder.AddComponentParameter(100, "ShowNet", false);
                 __builder.AddComponentParameter(101, "Class", "font-mono shrink-0");
                 __builder.CloseComponent();
                 __builder.CloseElement();
@@ -280,9 +274,9 @@ public class ReviewQuote : StepComponentBase
         __builder.OpenElement(108, "span");
         __builder.AddAttribute(109, "class", "text-right min-w-0");
         __builder.OpenComponent<StationTotal>(110);
-        __builder.AddComponentParameter(111, "Quote", RuntimeHelpers.TypeCheck(Quote));
-        __builder.AddComponentParameter(112, "Copy", RuntimeHelpers.TypeCheck(Copy));
-        __builder.AddComponentParameter(113, "Language", RuntimeHelpers.TypeCheck(Language));
+        __builder.AddComponentParameter(111, "Quote", Quote);
+        __builder.AddComponentParameter(112, "Copy", Copy);
+        __builder.AddComponentParameter(113, "Language", Language);
         __builder.AddComponentParameter(114, "Class", "font-mono text-2xl font-semibold text-rw-accent text-right");
         __builder.AddComponentParameter(115, "MutedClass", "text-rw-text-muted text-[0.58em] font-normal");
         __builder.AddComponentParameter(116, "OneTimeClass", "text-rw-text-muted text-[0.58em] font-normal font-sans whitespace-nowrap");
@@ -353,17 +347,15 @@ public class ReviewQuote : StepComponentBase
                 __builder.AddMarkupContent(148, "\n                            ");
                 __builder.OpenElement(149, "p");
                 __builder.AddAttribute(150, "class", "text-xs text-rw-text-secondary leading-relaxed");
-                RenderTreeBuilder obj2 = __builder;
-                int num2 = 151;
-                string? text5 = TorchCurrencyNoteApplies(currencyGap) ? Copy.Torch.OtherCurrencyNote : null;
+                string? torchNote = TorchCurrencyNoteApplies(currencyGap) ? Copy.Torch.OtherCurrencyNote : null;
                 // Fallback order: torch PLN note if it applies and is non-empty, then the
                 // external-axis wording if that returns non-null, then the generic note listing
                 // the currencies the line is priced in.
-                string? text6 = (text5 != null && text5.Length > 0)
-                    ? text5
+                string? explanation = (torchNote != null && torchNote.Length > 0)
+                    ? torchNote
                     : (ExternalAxisText.OtherCurrencyNote(currencyGap, Structure.CurrencyFor(Language), Copy.ExternalAxis)
                         ?? Copy.Labels.NotInThisCurrencyExplanationFor(currencyGap.PricedInCurrencies));
-                obj2.AddContent(num2, text6);
+                __builder.AddContent(151, explanation);
                 __builder.CloseElement();
                 __builder.CloseElement();
             }
@@ -390,10 +382,10 @@ public class ReviewQuote : StepComponentBase
             __builder.OpenElement(165, "span");
             __builder.AddAttribute(166, "class", "text-sm text-right shrink-0");
             __builder.OpenComponent<RecurringTag>(167);
-            __builder.AddComponentParameter(168, "Recurring", RuntimeHelpers.TypeCheck(recurring));
-            __builder.AddComponentParameter(169, "Copy", RuntimeHelpers.TypeCheck(Copy));
-            __builder.AddComponentParameter(170, "Language", RuntimeHelpers.TypeCheck(Language));
-            __builder.AddComponentParameter(171, "Terms", RuntimeHelpers.TypeCheck(value: false));
+            __builder.AddComponentParameter(168, "Recurring", recurring);
+            __builder.AddComponentParameter(169, "Copy", Copy);
+            __builder.AddComponentParameter(170, "Language", Language);
+            __builder.AddComponentParameter(171, "Terms", false);
             __builder.AddComponentParameter(172, "Class", "inline-flex flex-wrap justify-end items-baseline");
             __builder.CloseComponent();
             __builder.CloseElement();
@@ -403,10 +395,10 @@ public class ReviewQuote : StepComponentBase
             // the figure without the terms. The two must keep their Figure and Terms flags
             // opposite, or the price or terms appear twice.
             __builder.OpenComponent<RecurringTag>(174);
-            __builder.AddComponentParameter(175, "Recurring", RuntimeHelpers.TypeCheck(recurring));
-            __builder.AddComponentParameter(176, "Copy", RuntimeHelpers.TypeCheck(Copy));
-            __builder.AddComponentParameter(177, "Language", RuntimeHelpers.TypeCheck(Language));
-            __builder.AddComponentParameter(178, "Figure", RuntimeHelpers.TypeCheck(value: false));
+            __builder.AddComponentParameter(175, "Recurring", recurring);
+            __builder.AddComponentParameter(176, "Copy", Copy);
+            __builder.AddComponentParameter(177, "Language", Language);
+            __builder.AddComponentParameter(178, "Figure", false);
             __builder.AddComponentParameter(179, "Class", "block mt-1");
             __builder.AddComponentParameter(180, "TermsClass", "grid gap-y-0.5 text-rw-text-muted text-[0.72em] leading-relaxed");
             __builder.CloseComponent();
@@ -444,21 +436,20 @@ public class ReviewQuote : StepComponentBase
         // Own falls through to the not-offered text and data value.
         if (Quote.TorchBullet != default)
         {
-            string text7;
+            string bullet;
             switch (Quote.TorchBullet)
             {
                 case TorchBullet.Tig:
-                    text7 = Copy.Review.NotIncluded.TorchTig;
+                    bullet = Copy.Review.NotIncluded.TorchTig;
                     break;
                 case TorchBullet.Plain:
-                    text7 = Copy.Review.NotIncluded.TorchPlain;
+                    bullet = Copy.Review.NotIncluded.TorchPlain;
                     break;
                 default:
-                    text7 = ((Quote.TorchBullet == TorchBullet.Own) ? Copy.Review.NotIncluded.TorchOwn : Copy.Review.NotIncluded.TorchNotOffered);
+                    bullet = ((Quote.TorchBullet == TorchBullet.Own) ? Copy.Review.NotIncluded.TorchOwn : Copy.Review.NotIncluded.TorchNotOffered);
                     break;
             }
-            string text8 = text7;
-            if (text8 != null && text8.Length > 0)
+            if (bullet != null && bullet.Length > 0)
             {
                 __builder.OpenElement(197, "li");
                 __builder.AddAttribute(198, "data-not-included-torch", (Quote.TorchBullet == TorchBullet.Tig) ? "tig" : ((Quote.TorchBullet == TorchBullet.Plain) ? "plain" : ((Quote.TorchBullet == TorchBullet.Own) ? "own" : "not-offered")));
@@ -466,16 +457,16 @@ public class ReviewQuote : StepComponentBase
                 __builder.AddMarkupContent(200, "<span class=\"absolute left-0 text-rw-text-muted\" aria-hidden=\"true\">&ndash;</span>\n                                ");
                 // Copy text is converted by CopyMarkup.ToHtml and then inserted as raw markup, so
                 // this copy must be authored as markup the converter accepts.
-                __builder.AddContent(201, (MarkupString)CopyMarkup.ToHtml(text8));
+                __builder.AddContent(201, (MarkupString)CopyMarkup.ToHtml(bullet));
                 __builder.CloseElement();
             }
         }
-        foreach (string item2 in Copy.Review.NotIncluded.Items)
+        foreach (string item in Copy.Review.NotIncluded.Items)
         {
             __builder.OpenElement(202, "li");
             __builder.AddAttribute(203, "class", "text-xs text-rw-text-secondary leading-relaxed pl-4 relative");
             __builder.AddMarkupContent(204, "<span class=\"absolute left-0 text-rw-text-muted\" aria-hidden=\"true\">&ndash;</span>\n                            ");
-            __builder.AddContent(205, (MarkupString)CopyMarkup.ToHtml(item2));
+            __builder.AddContent(205, (MarkupString)CopyMarkup.ToHtml(item));
             __builder.CloseElement();
         }
         __builder.CloseElement();
