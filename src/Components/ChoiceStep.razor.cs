@@ -616,7 +616,7 @@ public class ChoiceStep : StepComponentBase
                 ChooseField(freeTextKey, e.Value?.ToString(), Structure, Language)));
             // The field is capped at 120 characters in the browser only; this component does no
             // server-side check.
-            builder.AddAttribute(285, "maxlength", 120);
+            builder.AddAttribute(285, "maxlength", StationSelection.MaxFreeTextLength);
             builder.AddAttribute(286, "value", Line?.FreeTextValue);
             builder.AddAttribute(287, "placeholder", _selectedCopy.FreeTextPlaceholder);
             builder.AddAttribute(288, "class", "flex-1 min-w-[220px] rounded-lg border border-rw-border bg-rw-dark px-3.5 py-2.5 font-mono text-sm text-rw-text placeholder:text-rw-text-muted focus:outline-none focus:border-rw-accent");
@@ -687,7 +687,7 @@ public class ChoiceStep : StepComponentBase
         builder.CloseElement();
 
         // The summary column is rendered only when there is a quote and the summary is enabled.
-        // The two-column grid at line 43 depends only on ShowSummary.
+        // The two-column grid at the top depends only on ShowSummary.
         if (Quote is not null && ShowSummary)
         {
             builder.OpenComponent<StationSummary>(320);
@@ -919,26 +919,40 @@ public class ChoiceStep : StepComponentBase
     /// tree's. Each fragment is rendered into its own frame, so the numbers only need to stay
     /// constant per call site for diffing.
     /// </summary>
-    private RenderFragment Toggle(string label, StationSelection target, bool on) => __builder2 =>
-        { __builder2.OpenElement(370, "a"); __builder2.AddAttribute(371, "href", Href(target)); __builder2.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(372, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, () =>
-        Choose(target))); Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventPreventDefaultAttribute(__builder2, 373, "onclick", Interactive); __builder2.AddAttribute(374, "aria-pressed", on ? "true" : "false"); __builder2.AddAttribute(375, "class", "px-3.5 py-2 rounded-lg border text-sm transition-colors " + (on ? "border-rw-accent text-rw-accent" : "border-rw-border text-rw-text-secondary hover:border-rw-border-hover hover:text-rw-text")); __builder2.AddContent(376, label); __builder2.CloseElement(); }
-    ;
+    private RenderFragment Toggle(string label, StationSelection target, bool on) => builder =>
+    {
+        builder.OpenElement(370, "a");
+        builder.AddAttribute(371, "href", Href(target));
+        builder.AddAttribute(372, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Choose(target)));
+        builder.AddEventPreventDefaultAttribute(373, "onclick", Interactive);
+        builder.AddAttribute(374, "aria-pressed", on ? "true" : "false");
+        builder.AddAttribute(375, "class", "px-3.5 py-2 rounded-lg border text-sm transition-colors " + (on ? "border-rw-accent text-rw-accent" : "border-rw-border text-rw-text-secondary hover:border-rw-border-hover hover:text-rw-text"));
+        builder.AddContent(376, label);
+        builder.CloseElement();
+    };
 
     /// <summary>
     /// A facet toggle: the same link and pressed semantics as <see cref="Toggle"/>,
     /// lit as a solid accent pill when pressed so the facets read differently from
     /// plain toggles.
     /// </summary>
-    private RenderFragment FacetToggle(string label, StationSelection target, bool on) => __builder2 =>
-        { __builder2.OpenElement(377, "a"); __builder2.AddAttribute(378, "href", Href(target)); __builder2.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(379, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, () =>
-        Choose(target))); Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventPreventDefaultAttribute(__builder2, 380, "onclick", Interactive); __builder2.AddAttribute(381, "aria-pressed", on ? "true" : "false"); __builder2.AddAttribute(382, "class", "px-3.5 py-2 rounded-lg border text-sm transition-colors " + (on ? "font-semibold bg-rw-accent text-rw-dark border-rw-accent" : "border-rw-border text-rw-text-secondary hover:border-rw-border-hover hover:text-rw-text")); __builder2.AddContent(383, label); __builder2.CloseElement(); }
-    ;
+    private RenderFragment FacetToggle(string label, StationSelection target, bool on) => builder =>
+    {
+        builder.OpenElement(377, "a");
+        builder.AddAttribute(378, "href", Href(target));
+        builder.AddAttribute(379, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Choose(target)));
+        builder.AddEventPreventDefaultAttribute(380, "onclick", Interactive);
+        builder.AddAttribute(381, "aria-pressed", on ? "true" : "false");
+        builder.AddAttribute(382, "class", "px-3.5 py-2 rounded-lg border text-sm transition-colors " + (on ? "font-semibold bg-rw-accent text-rw-dark border-rw-accent" : "border-rw-border text-rw-text-secondary hover:border-rw-border-hover hover:text-rw-text"));
+        builder.AddContent(383, label);
+        builder.CloseElement();
+    };
 
     /// <summary>
     /// Every current URL parameter except the free-text field's own - replayed as
     /// hidden inputs so a submit doesn't throw the selection away.
     /// </summary>
-    private IEnumerable<System.Collections.Generic.KeyValuePair<string, string>> HiddenFields(string exceptKey)
+    private IEnumerable<KeyValuePair<string, string>> HiddenFields(string exceptKey)
     {
         // The selection's own query encoding.
         var query = Selection.ToQuery().TrimStart('?');
@@ -964,7 +978,7 @@ public class ChoiceStep : StepComponentBase
 
             // Names and values are unescaped here because the browser re-encodes form fields when
             // it builds the GET query. Passing the raw values through would encode them twice.
-            yield return new System.Collections.Generic.KeyValuePair<string, string>(key, System.Uri.UnescapeDataString(pair[(separator + 1)..]));
+            yield return new KeyValuePair<string, string>(key, System.Uri.UnescapeDataString(pair[(separator + 1)..]));
         }
     }
 

@@ -60,14 +60,14 @@ public class SpecTable : ComponentBase
         // Declared outside the loop and reassigned on each row before it is read, so no value
         // carries over between rows.
         string? valueFallbackLanguage;
-        foreach (SpecRow spec_row in Rows)
+        foreach (SpecRow row in Rows)
         {
             __builder.OpenElement(15, "div");
             __builder.AddAttribute(16, "class", "relative border-t border-rw-border py-2 flex justify-between gap-4 text-sm");
             __builder.OpenElement(17, "dt");
             __builder.AddAttribute(18, "class", "text-rw-text-muted shrink-0 max-w-[45%]");
-            __builder.AddContent(19, spec_row.Name);
-            string labelFallbackLanguage = spec_row.LabelFallbackLanguage;
+            __builder.AddContent(19, row.Name);
+            string labelFallbackLanguage = row.LabelFallbackLanguage;
             if (labelFallbackLanguage != null && labelFallbackLanguage.Length > 0)
             {
                 __builder.OpenElement(20, "span");
@@ -81,7 +81,7 @@ public class SpecTable : ComponentBase
             string notePopover;
             // This variable is reused further down for the disclosure. It only guards whether the
             // block renders; the text shown is read again from the row.
-            notePopover = spec_row.Note;
+            notePopover = row.Note;
             if (notePopover != null && notePopover.Length > 0)
             {
                 __builder.OpenElement(24, "details");
@@ -99,7 +99,7 @@ public class SpecTable : ComponentBase
                 // involved. It is positioned against the row, which is relative, and not against
                 // the chip.
                 __builder.AddAttribute(34, "class", "hidden group-hover/clause:block group-open/clause:block absolute left-0 right-0 top-full z-20 mt-1 rounded-lg border border-rw-border bg-rw-dark-tertiary px-3 py-2 text-xs text-rw-text-secondary font-sans font-normal text-left leading-snug shadow-lg");
-                __builder.AddContent(35, spec_row.Note);
+                __builder.AddContent(35, row.Note);
                 __builder.CloseElement();
                 __builder.CloseElement();
             }
@@ -109,9 +109,9 @@ public class SpecTable : ComponentBase
             __builder.AddAttribute(38, "class", "text-right");
             __builder.OpenElement(39, "span");
             __builder.AddAttribute(40, "class", "font-mono text-rw-text");
-            __builder.AddContent(41, spec_row.Display);
+            __builder.AddContent(41, row.Display);
             __builder.CloseElement();
-            valueFallbackLanguage = spec_row.ValueFallbackLanguage;
+            valueFallbackLanguage = row.ValueFallbackLanguage;
             if (valueFallbackLanguage != null && valueFallbackLanguage.Length > 0)
             {
                 __builder.OpenElement(42, "span");
@@ -121,7 +121,7 @@ public class SpecTable : ComponentBase
                 __builder.AddContent(46, valueFallbackLanguage.ToUpperInvariant());
                 __builder.CloseElement();
             }
-            notePopover = spec_row.Disclosure;
+            notePopover = row.Disclosure;
             // The disclosure is rendered only when it is non-empty, as a separate line under the
             // value and any value chip.
             if (notePopover != null && notePopover.Length > 0)
@@ -129,7 +129,7 @@ public class SpecTable : ComponentBase
                 // Its own line, below the figure, in the accent colour.
                 __builder.OpenElement(47, "span");
                 __builder.AddAttribute(48, "class", "block text-xs text-rw-accent font-sans mt-1 leading-snug border-l-2 border-rw-accent/40 pl-2 text-left");
-                __builder.AddContent(49, spec_row.Disclosure);
+                __builder.AddContent(49, row.Disclosure);
                 __builder.CloseElement();
             }
             __builder.CloseElement();

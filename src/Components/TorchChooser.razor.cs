@@ -138,8 +138,8 @@ public class TorchChooser : StepComponentBase
         // Invariant culture keeps the number input's value in dot-decimal form whatever the page
         // language.
         builder.AddAttribute(57, "value", detail.Angle.ToString(CultureInfo.InvariantCulture));
-        builder.AddAttribute(58, "min", (object)detail.AngleMin);
-        builder.AddAttribute(59, "max", (object)detail.AngleMax);
+        builder.AddAttribute(58, "min", detail.AngleMin);
+        builder.AddAttribute(59, "max", detail.AngleMax);
         builder.AddAttribute(60, "step", "1");
         builder.AddAttribute(61, "inputmode", "numeric");
         builder.AddAttribute(62, "required");
@@ -158,7 +158,7 @@ public class TorchChooser : StepComponentBase
         builder.AddMarkupContent(71, "\n                ");
 
         builder.OpenElement(72, "span");
-        builder.AddAttribute(73, "data-torch-angle-applied", (object)detail.Angle);
+        builder.AddAttribute(73, "data-torch-angle-applied", detail.Angle);
         builder.AddAttribute(74, "class", "text-xs text-rw-text-muted");
         builder.AddContent(75, TorchCopy.WithDegrees(copy.AngleApplied, detail.Angle));
         builder.CloseElement();
