@@ -55,10 +55,10 @@ public static class VisionWindow
                 var mach = machineRange with { UpperOpenEnded = false };
 
                 var camConstraint = PropertyFacet.OfInterval(PropertyValueKind.Numerical, cam);
-                var sups = PropertyFacet.OfInterval(PropertyValueKind.Numerical, mach);
+                var machineFacet = PropertyFacet.OfInterval(PropertyValueKind.Numerical, mach);
                 // Only a match that succeeds and reports "not contained" discloses; a failed match
                 // is treated like containment and moves on to the next pair.
-                if (sups.TryMatch(SearchOperator.Contains, camConstraint, out var contained) && !contained)
+                if (machineFacet.TryMatch(SearchOperator.Contains, camConstraint, out var contained) && !contained)
                 {
                     // The top is checked before the floor, so a machine range wider on both ends
                     // reports only the camera's tested top.

@@ -210,7 +210,7 @@ public sealed record StationSelection(
             // The torch section defaults on with its first variant and the variant's
             // own suggested angle; a rule set with no torch section has no defaults to give.
             TorchVariant = structure.Torch is { IsOn: true } torch ? torch.DeclaredVariants.First().Key : null,
-            TorchAngle = structure.Torch is { IsOn: true } torch2 ? torch2.Angle.Default : null
+            TorchAngle = structure.Torch is { IsOn: true } section ? section.Angle.Default : null
         };
         // The axis fields are filled after the main defaults, so Parse's WithAxisFrom starts from
         // the structure's axis defaults.

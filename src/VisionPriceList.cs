@@ -177,7 +177,7 @@ public sealed class VisionPriceList : IVisionPriceList
     // `Math.Round(decimal, MidpointRounding.AwayFromZero)` loses nothing and the `int` return type is kept.
     public int GetInvoiceRawPriceIn(string rateSku, int periodsPerInvoice, string? currency) =>
         (int)Math.Round(
-            (decimal)new RecurringLine((Money)GetRawPriceIn(rateSku, currency), periodsPerInvoice).Invoice,
+            new RecurringLine(GetRawPriceIn(rateSku, currency), periodsPerInvoice).Invoice,
             MidpointRounding.AwayFromZero);
 
     // One instalment of the total sku `totalSku`, as a whole number. Floor-rounded by policy — the
@@ -187,7 +187,7 @@ public sealed class VisionPriceList : IVisionPriceList
     // times, as 2500: that is not a defect, and it must look like the policy and not like one.
     public int GetInstalmentRawPriceIn(string totalSku, int instalments, string? currency)
     {
-        var plan = new InstalmentPlan((Money)GetRawPriceIn(totalSku, currency), instalments);
+        var plan = new InstalmentPlan(GetRawPriceIn(totalSku, currency), instalments);
 
         // This logs on every call that prices an inexact plan, not once per sku.
         if (!plan.IsExact)
@@ -198,7 +198,7 @@ public sealed class VisionPriceList : IVisionPriceList
                 totalSku, GetRawPriceIn(totalSku, currency), instalments);
         }
 
-        return (int)Math.Round((decimal)plan.Each, MidpointRounding.AwayFromZero);
+        return (int)Math.Round(plan.Each, MidpointRounding.AwayFromZero);
     }
 
     private int? Published(string product, string currency)
@@ -289,7 +289,7 @@ public sealed class VisionPriceList : IVisionPriceList
                     // An unparseable figure is absent, not zero; the sku falls back to the authored
                     // whole number.
 
-                figures[currency] = (int)Math.Round((decimal)value, MidpointRounding.AwayFromZero);
+                figures[currency] = (int)Math.Round(value, MidpointRounding.AwayFromZero);
             }
 
             // A product with no parseable figure is left out, so its skus fall back to the
