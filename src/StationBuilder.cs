@@ -4,13 +4,13 @@ using PribeVio.Configurator.Catalog;
 namespace PribeVio.Configurator;
 
 /// <summary>
-/// Assembles the station from a selection (FR-10.1, FR-19.1). Pure of presentation: it builds
+/// Assembles the station from a selection. Pure of presentation: it builds
 /// the data and does not decide where an unpriced line renders.
 /// </summary>
 public sealed class StationBuilder {
 
 	// The machine step's MIG resolver key: it picks the MIG builder and tells the torch whether the
-	// set is a MIG set. FR-3.5.
+	// set is a MIG set.
 	private const string MigResolverKey = "mig";
 
 	/// <summary>
@@ -34,7 +34,7 @@ public sealed class StationBuilder {
 	/// <summary>
 	/// Build the station quote. <paramref name="vision"/> is the camera tool figured by the vision
 	/// rule; the camera line takes its amount and its components from it, and the license follows
-	/// the camera as its own line (FR-5a, AC-3a, AC-3b).
+	/// the camera as its own line.
 	/// </summary>
 	public StationQuote Build(
 		StationSelection selection,
@@ -114,7 +114,7 @@ public sealed class StationBuilder {
 
 		return new StationQuote(lines, total, isFloor, selection.Currency, catalog.IsEmpty, catalog.IsFallbackCopy) {
 			ValuesFallbackLanguage = catalog.IsFallbackCopy ? FallbackLanguage(catalog) : null,
-			// OFFERED vs CHARGED must never collapse (§4).
+			// OFFERED vs CHARGED must never collapse.
 			RecurringOffered = recurring,
 			Recurring = selection.Boost ? recurring : null,
 			TorchBullet = TorchBulletFor(torch, selection, structure),
@@ -123,8 +123,8 @@ public sealed class StationBuilder {
 	}
 
 	/// <summary>
-	/// Report the authored consequence clauses that do not match the catalogue, once per digest
-	/// (FR-18.5): undeclared orphans and stale declarations as warnings, declared orphans as
+	/// Report the authored consequence clauses that do not match the catalogue, once per digest:
+	/// undeclared orphans and stale declarations as warnings, declared orphans as
 	/// information. An authoring problem is named in the log; it never fails the render.
 	/// </summary>
 	private void ReportOrphanClausesOnce(ConfiguratorContent content, ConfiguratorStructure structure, PublishedCatalog catalog) {
@@ -196,7 +196,7 @@ public sealed class StationBuilder {
 	}
 
 	/// <summary>
-	/// Name the vision floor on the line that carries it (FR-5a.7): a neutral def table that names
+	/// Name the vision floor on the line that carries it: a neutral def table that names
 	/// no sensor never tells a buyer what they are paying for.
 	/// </summary>
 	private static void DiscloseVisionFloor(List<StationLine> lines, ConfiguratorContent content, ConfiguratorStructure structure) {
@@ -224,7 +224,7 @@ public sealed class StationBuilder {
 
 	/// <summary>
 	/// The single-option preview the route returns — the station is rebuilt from the whole
-	/// selection with that option applied (NFR-1.A2).
+	/// selection with that option applied.
 	/// </summary>
 	public StationLine? Preview(
 		string stepKey,
@@ -263,7 +263,7 @@ public sealed class StationBuilder {
 			return null;
 		}
 
-		// §5c/§5d: the axis step's two composite figures are neither a catalogue product nor a
+		// The axis step's two composite figures are neither a catalogue product nor a
 		// per-mount rule, so they take their own builders.
 		if (string.Equals(option.Composite, "track", StringComparison.OrdinalIgnoreCase)) {
 			return BuildTrack(step, option, stepCopy, optionCopy, selection, structure, content, catalog);
@@ -316,7 +316,7 @@ public sealed class StationBuilder {
 			Description: DescriptionOf(specProduct, structure, content),
 			Resolution: null,
 			FreeTextValue: FreeTextOf(option, selection)) {
-			// `also_spec_products:`: further tools sold with this line. FR-25.26.
+			// `also_spec_products:`: further tools sold with this line.
 			Companions = CompanionSpecs(option, structure, catalog, content),
 			Identity = IdentityRows(step.Role, specs, structure),
 			PriceProductId = option.EffectivePriceProduct,
@@ -326,7 +326,7 @@ public sealed class StationBuilder {
 			ProductModelCode = ModelCodeOf(specProduct),
 			ImagePath = _images.Find(option.EffectivePriceProduct ?? specProduct?.Id),
 			HeroImagePath = _images.Find(specProduct?.Id ?? option.EffectivePriceProduct),
-			// A slot whenever the option names a spec or a price product. FR-2.1.
+			// A slot whenever the option names a spec or a price product.
 			HasImageSlot = option.EffectiveSpecProduct is not null || option.EffectivePriceProduct is not null,
 			MissingRequiredFreeText = option.FreeTextRequired
 				&& IsCustomAxis(step.Key, selection, structure)
@@ -454,7 +454,7 @@ public sealed class StationBuilder {
 		// unpriced.
 		if (state == LinePrice.AwaitingPrice) {
 			_logger.LogWarning(
-				"Configurator: included line '{Key}' has no published price in {Currency} (AC-5 data gap); the station " +
+				"Configurator: included line '{Key}' has no published price in {Currency} (a data gap); the station " +
 				"total is rendered as a floor and the gap is named on the review step.",
 				included.Key, currency);
 		}
@@ -482,7 +482,7 @@ public sealed class StationBuilder {
 	}
 
 	/// <summary>
-	/// The integration service, priced by how many axes the buyer supplies as custom (§5a).
+	/// The integration service, priced by how many axes the buyer supplies as custom.
 	/// No product for that count means no line.
 	/// </summary>
 	private StationLine? BuildIntegrationLine(
@@ -504,7 +504,7 @@ public sealed class StationBuilder {
 		var productId = structure.Integration.ProductFor(customAxes);
 		if (productId is null) {
 			_logger.LogInformation(
-				"Configurator: {Count} axes need integrating, so no integration line is shown (§5a).", customAxes);
+				"Configurator: {Count} axes need integrating, so no integration line is shown.", customAxes);
 			return null;
 		}
 
@@ -556,7 +556,7 @@ public sealed class StationBuilder {
 		}
 
 		var product = catalog.Product(item.ProductId);
-		// Buyer-facing copy in the switchable language (FR-16.5); the rule's own label is the fallback.
+		// Buyer-facing copy in the switchable language; the rule's own label is the fallback.
 		var note = content.Included.TryGetValue("license", out var copied) && copied.Length > 0 ? copied : item.Label;
 
 		return new StationLine(
@@ -577,16 +577,16 @@ public sealed class StationBuilder {
 			ImagePath = _images.Find(item.ProductId),
 			HeroImagePath = _images.Find(item.ProductId),
 			HasImageSlot = item.ProductId?.Length > 0,
-			// The license item itself, so the line shows what the rule charged (FR-5a.16, AC-9).
+			// The license item itself, so the line shows what the rule charged.
 			Components = [item]
 		};
 	}
 
 	/// <summary>
-	/// The recurring addon (FR-13): the per-period fee the artifact publishes, with its period,
+	/// The recurring addon: the per-period fee the artifact publishes, with its period,
 	/// so the page can show it under the one-time grand total. It is never folded into the
-	/// station total (FR-13.3). An addon the deployment declares but cannot offer returns null
-	/// and is reported once per condition (FR-18.5).
+	/// station total. An addon the deployment declares but cannot offer returns null
+	/// and is reported once per condition.
 	/// </summary>
 	private RecurringOffer? BuildRecurring(
 		StationSelection selection,
@@ -606,16 +606,16 @@ public sealed class StationBuilder {
 
 		var currency = selection.Currency;
 
-		// FR-13.1 / FR-2.7: no price for this currency → not offered. Never a guess in the wrong currency.
+		// No price for this currency → not offered. Never a guess in the wrong currency.
 		if (catalog.Price(productId, currency)?.Net is not { } net) {
-			return NotOffered("the artifact publishes no price for it in this currency (FR-2.7, FR-11.3)");
+			return NotOffered("the artifact publishes no price for it in this currency");
 		}
 
-		// FR-13.2: the cadence is NEVER the label's to supply — it is the catalogue's.
+		// The cadence is NEVER the label's to supply — it is the catalogue's.
 		var recurrence = catalog.Priced(productId)?.Recurrence;
 		if (recurrence is not { IsWellFormed: true }) {
 			return NotOffered(
-				"the artifact carries the price but no well-formed `recurrence:` block, so nothing states that this amount is per-period (FR-13.2)");
+				"the artifact carries the price but no well-formed `recurrence:` block, so nothing states that this amount is per-period");
 		}
 
 		// The ! on addon is safe here because a null addon already returned at the product check
@@ -626,16 +626,16 @@ public sealed class StationBuilder {
 				$"'{addon.ExpectRecurrence}' — a cadence reprice must not reach a buyer mislabelled");
 		}
 
-		// FR-4.6 / FR-11.6: the BILLED figure, from the catalogue's billing term. Absent in this
-		// currency → not offered rather than guessed (FR-11.5).
+		// The BILLED figure, from the catalogue's billing term. Absent in this
+		// currency → not offered rather than guessed.
 		var billingTerm = recurrence.Term("billing");
 		if (billingTerm?.NetIn(currency) is not { } totalNet) {
 			return NotOffered(
 				"the artifact publishes no 'billing' term in this currency, so the invoiced amount " +
-				"cannot be stated beside the quoted one (FR-4.6)");
+				"cannot be stated beside the quoted one");
 		}
 
-		// FR-13.1: the PREPAID figure, from the catalogue's single prepaid term.
+		// The PREPAID figure, from the catalogue's single prepaid term.
 		var prepaidTerms = recurrence.Terms.Where(t => string.Equals(t.Key, "prepaid", StringComparison.OrdinalIgnoreCase)).OrderBy(t => t.Months).ToList();
 		decimal? prepaidTotal = null;
 		int? coverageMonths   = null;
@@ -653,14 +653,14 @@ public sealed class StationBuilder {
 				productId, prepaidTerms.Count);
 		}
 
-		// The amount and the PERIOD must come from the same source (FR-13.1). A figure whose
+		// The amount and the PERIOD must come from the same source. A figure whose
 		// period rests on a string the authoring omitted is not shown.
 		var missing = content.Addon.Missing(recurrence.Per, billingTerm.Months, coverageMonths);
 		if (missing.Count > 0) {
 			return NotOffered(
 				$"this language's content is missing {missing.Count} required addon string(s) " +
 				$"[{string.Join(", ", missing)}] — the amount and the period come from different sources " +
-				"and a price with no period is a one-time charge (FR-13.1)");
+				"and a price with no period is a one-time charge");
 		}
 
 		return new RecurringOffer(
@@ -688,8 +688,8 @@ public sealed class StationBuilder {
 	}
 
 	/// <summary>
-	/// FR-14: the installation line. Source of price: the catalogue (FR-2.1), never a
-	/// module constant or a CMS figure (FR-14.7).
+	/// The installation line. Source of price: the catalogue, never a
+	/// module constant or a CMS figure.
 	/// </summary>
 	private StationLine? BuildInstallationLine(
 		StationSelection selection,
@@ -703,7 +703,7 @@ public sealed class StationBuilder {
 			return null;
 		}
 
-		// FR-14.1: a product published in no currency at all renders no line. Reported once per
+		// A product published in no currency at all renders no line. Reported once per
 		// artifact, because this runs once per request.
 		var probe = catalog.Priced(declared.Product);
 		// Only a product with no net price in any currency is suppressed here. One priced only in
@@ -712,14 +712,14 @@ public sealed class StationBuilder {
 			ReportOnce(
 				$"installation-unpublished|{catalog.Catalog.Digest}",
 				"Configurator: installation ({Id}) is not published in ANY currency, so no installation line " +
-				"renders and the set's price still covers it exactly as it does today. That is epic-074 §9's " +
+				"renders and the set's price still covers it exactly as it does today. That is the planned " +
 				"order — the product is created and the set is repriced in the same release — but until both " +
-				"land, FR-14.1's separate 4 000 line does not exist and the site cannot show it.",
+				"land, the separate 4 000 line does not exist and the site cannot show it.",
 				declared.Product);
 			return null;
 		}
 
-		// FR-14.4: a quoted site has no figure on this page — never a 0 (§11).
+		// A quoted site has no figure on this page — never a 0.
 		var quoted = selection.Site == SiteCondition.NotMet;
 
 		var product = catalog.Product(declared.Product);
@@ -730,12 +730,12 @@ public sealed class StationBuilder {
 			? ((decimal?)null, LinePrice.QuotedPerProject, (IReadOnlyList<string>)[])
 			: PriceOf(declared.Product, null, false, catalog, selection.Currency);
 
-		// FR-14.2: the qualifying site conditions are authored copy (FR-16.2); rendering without
+		// The qualifying site conditions are authored copy; rendering without
 		// them is reported once per artifact and language.
 		if (content.Installation.Conditions.Count == 0) {
 			ReportOnce(
 				$"installation-conditions|{catalog.Catalog.Digest}|{catalog.Catalog.Language}",
-				"Configurator: installation renders in {Language} with NO authored site conditions (FR-14.2, AC-35). " +
+				"Configurator: installation renders in {Language} with NO authored site conditions. " +
 				"The buyer is asked whether their site qualifies without being told what qualifying means, which " +
 				"makes the priced default an assumption they cannot check.",
 				catalog.Catalog.Language);
@@ -769,7 +769,7 @@ public sealed class StationBuilder {
 
 	/// <summary>
 	/// Report once per key — render inputs that are authored (copy, content) can change per
-	/// request (NFR-5.R5) without the package artifact changing, so a route-render warning keyed
+	/// request without the package artifact changing, so a route-render warning keyed
 	/// off the catalog digest alone would repeat on every visit.
 	/// </summary>
 	private void ReportOnce(string key, string message, params object[] arguments) {
@@ -781,7 +781,7 @@ public sealed class StationBuilder {
 	}
 
 	/// <summary>
-	/// FR-5b: the torch line. The chosen variant's catalogue product prices it; with the torch
+	/// The torch line. The chosen variant's catalogue product prices it; with the torch
 	/// not chosen the line stays, unsupplied and at zero, without its detail.
 	/// </summary>
 	private StationLine? BuildTorchLine(
@@ -797,7 +797,7 @@ public sealed class StationBuilder {
 		// A torch block that is not on renders no line. The content-price warning only explains
 		// that state, and it is reported once.
 		if (!torch.IsOn) {
-			// FR-20.13. The torch is a CATALOGUE product and a content price is a second authority for it.
+			// The torch is a CATALOGUE product and a content price is a second authority for it.
 			if (torch.DeclaresContentPrice) {
 				ReportOnce("torch-content-price",
 					"Configurator: the `torch:` block declares `net_pln:`. The torch is priced from its variants' "
@@ -806,12 +806,12 @@ public sealed class StationBuilder {
 			}
 			return null;
 		}
-		// FR-5b: the torch is a MIG accessory; on any other set it does not appear.
+		// The torch is a MIG accessory; on any other set it does not appear.
 		if (!MachineIsMig(selection, structure)) {
 			return null;
 		}
 
-		// §2: only the variants the page offers can be chosen.
+		// Only the variants the page offers can be chosen.
 		var offered = torch.Offered(catalog);
 		if (offered.Count == 0) {
 			return null;
@@ -819,7 +819,7 @@ public sealed class StationBuilder {
 
 		TorchVariantDefinition variant;
 		if (selection.IsUpdateMode) {
-			// Update mode (§2.3a): the chosen variant is pinned, so it must be chosen and still offered.
+			// Update mode: the chosen variant is pinned, so it must be chosen and still offered.
 			if (!selection.Torch || selection.TorchVariant is null) {
 				return null;
 			}
@@ -837,7 +837,7 @@ public sealed class StationBuilder {
 				?? offered[0];
 		}
 
-		// §3: the requested angle when the range accepts it, else the default.
+		// The requested angle when the range accepts it, else the default.
 		var angle = selection.TorchAngle is { } requested && torch.Angle.Accepts(requested)
 			? requested
 			: torch.Angle.Default;
@@ -884,7 +884,7 @@ public sealed class StationBuilder {
 				HeroImagePath = _images.Find(variant.Product),
 				LeadTime = catalog.LeadTime(variant.Product),
 				Identity = selection.Torch ? IdentityRows(torch.Key, specs, structure) : [],
-				// §4: the detail the flyout reads from — the chosen variant, the angle and the offered variants.
+				// The detail the flyout reads from — the chosen variant, the angle and the offered variants.
 				TorchDetail = selection.Torch
 					? new TorchLineDetail(
 						VariantKey: variant.Key,
@@ -910,7 +910,7 @@ public sealed class StationBuilder {
 	}
 
 	/// <summary>
-	/// Whether the machine step resolved to the MIG family row. FR-5b.6: only a MIG set carries a torch.
+	/// Whether the machine step resolved to the MIG family row. Only a MIG set carries a torch.
 	/// </summary>
 	private static bool MachineIsMig(StationSelection selection, ConfiguratorStructure structure) {
 		var step   = structure.Step("machine");
@@ -919,7 +919,7 @@ public sealed class StationBuilder {
 	}
 
 	/// <summary>
-	/// Which torch bullet the section shows for this set. FR-5b.6.
+	/// Which torch bullet the section shows for this set.
 	/// </summary>
 	private static TorchBullet TorchBulletFor(StationLine? torch, StationSelection selection, ConfiguratorStructure structure) {
 		var prepayLine = structure.Torch;
@@ -937,7 +937,7 @@ public sealed class StationBuilder {
 	}
 
 	/// <summary>
-	/// A machine the buyer supplies themselves (§13a): the chosen machine option is marked not supplied.
+	/// A machine the buyer supplies themselves: the chosen machine option is marked not supplied.
 	/// </summary>
 	private static bool IsOwnMachine(StationSelection selection, ConfiguratorStructure structure) {
 		var machine = structure.Step("machine");
@@ -947,7 +947,7 @@ public sealed class StationBuilder {
 
 	/// <summary>
 	/// A TIG set: a MIG torch does not fit it. Read from the machine step's resolver — the step
-	/// already owns the MIG/TIG vocabulary (FR-5b.6, FR-5.1.a).
+	/// already owns the MIG/TIG vocabulary.
 	/// </summary>
 	private static bool IsTigSet(StationSelection selection, ConfiguratorStructure structure) {
 		var machine = structure.Step("machine");
@@ -957,7 +957,7 @@ public sealed class StationBuilder {
 
 	/// <summary>
 	/// Whether the step's chosen option asks the integration question and the buyer answered that
-	/// the cobot or the machine is custom (FR-9.R7, NFR-13.R3).
+	/// the cobot or the machine is custom.
 	/// </summary>
 	private static bool IsCustomAxis(string stepKey, StationSelection selection, ConfiguratorStructure structure) {
 		var option = structure.Step(stepKey)?.Option(SelectedOption(stepKey, selection));
@@ -1005,7 +1005,7 @@ public sealed class StationBuilder {
 	/// <summary>
 	/// The product's own code: everything after <c>family</c> + whitespace in <c>name</c>. Null when
 	/// the product publishes no family, no name, a name not starting with the family, or nothing
-	/// after it (NFR-19.R2).
+	/// after it.
 	/// </summary>
 	private static string? ModelCodeOf(CatalogProduct? product) => product is null ? null : Tail(product);
 
@@ -1035,9 +1035,9 @@ public sealed class StationBuilder {
 	}
 
 	/// <summary>
-	/// The line's companion products' specifications (FR-9.4). A companion with no catalogue row
+	/// The line's companion products' specifications. A companion with no catalogue row
 	/// is skipped and logged — at Information when declared in known_unresolved_bindings, else as
-	/// a warning (AC-34).
+	/// a warning.
 	/// </summary>
 	private List<CompanionSpec> CompanionSpecs(
 		OptionDefinition option,
@@ -1074,8 +1074,7 @@ public sealed class StationBuilder {
 	}
 
 	/// <summary>
-	/// Resolve a product id, reporting (never failing) a missing or role-mismatched binding
-	/// (FR-18.5).
+	/// Resolve a product id, reporting (never failing) a missing or role-mismatched binding.
 	/// </summary>
 	private CatalogProduct? Resolve(string? productId, StepDefinition step, PublishedCatalog catalog) {
 		if (string.IsNullOrWhiteSpace(productId)) {
@@ -1105,8 +1104,8 @@ public sealed class StationBuilder {
 
 	/// <summary>
 	/// The line's figure, its price state, and — when it is priced only in other currencies —
-	/// those currencies (NFR-1.R3). A product on request, or with no price anywhere, awaits a
-	/// price (NFR-1.A5).
+	/// those currencies. A product on request, or with no price anywhere, awaits a
+	/// price.
 	/// </summary>
 	private static (decimal? Amount, LinePrice State, IReadOnlyList<string> PricedIn) PriceOf(
 		string? productId,
@@ -1153,8 +1152,8 @@ public sealed class StationBuilder {
 	}
 
 	/// <summary>
-	/// Identity rows (FR-9.1): the spec rows whose keys the summary declares for the role, in the
-	/// declared order, limited to rows the article actually publishes (NFR-13.R1).
+	/// Identity rows: the spec rows whose keys the summary declares for the role, in the
+	/// declared order, limited to rows the article actually publishes.
 	/// </summary>
 	private static List<SpecRow> IdentityRows(string? role, IReadOnlyList<SpecRow> specs, ConfiguratorStructure structure) {
 		var keys = structure.Summary.IdentityKeys(role);
@@ -1211,7 +1210,7 @@ public sealed class StationBuilder {
 	}
 
 	/// <summary>
-	/// The artifact's declared fallback language (FR-24.15.a), or `null` when there is none or it
+	/// The artifact's declared fallback language, or `null` when there is none or it
 	/// is the catalogue's own language.
 	/// </summary>
 	private static string? LabelFallbackLanguage(PublishedCatalog catalog)
@@ -1226,8 +1225,8 @@ public sealed class StationBuilder {
 	}
 
 	/// <summary>
-	/// The VENDOR'S description (FR-2.7a, NFR-14.R9), attributed to its family; a product with
-	/// none keeps its absence (§15a).
+	/// The VENDOR'S description, attributed to its family; a product with
+	/// none keeps its absence.
 	/// </summary>
 	private CatalogDescription? DescriptionOf(
 		CatalogProduct? product,
@@ -1238,12 +1237,12 @@ public sealed class StationBuilder {
 			return null;
 		}
 
-		// Mechanical, not a claim: the vendor's robot-support phrases are stripped (FR-3.6b).
-		// What we support stays ours to say once (FR-11.6).
+		// Mechanical, not a claim: the vendor's robot-support phrases are stripped.
+		// What we support stays ours to say once.
 		var (sanitised, removed) = VendorCopy.Sanitise(product.Description, structure.VendorCopy.StripPhrases);
 		if (removed) {
 			_logger.LogInformation(
-				"Configurator: removed a vendor robot-support claim from the description of {Id} (FR-3.6b). "
+				"Configurator: removed a vendor robot-support claim from the description of {Id}. "
 				+ "Our own robot-support statement is authored copy.", product.Id);
 		}
 
@@ -1300,17 +1299,17 @@ public sealed class StationBuilder {
 			})
 			.ToList();
 
-		var tq = new TrackQuote(
+		var trackQuote = new TrackQuote(
 			track.MaxLengthM,
 			carriage,
 			sections,
 			Composition(carriage, sections, copy),
 			SubtotalOf(sections, copy));
 
-		// FR-5c holds for price too: a part the buyer did not ask for contributes nothing.
-		var supplied = tq.Parts.Where(p => p.Count > 0).ToList();
+		// A part the buyer did not ask for contributes nothing, to the price too.
+		var supplied = trackQuote.Parts.Where(p => p.Count > 0).ToList();
 
-		// Amount over what IS priced. Unpriced parts add zero (constraint C-2), and the state names
+		// Amount over what IS priced. Unpriced parts add zero, and the state names
 		// why the rest is missing rather than presenting a partial sum as a total.
 		var priced        = supplied.Where(p => p.IsPriced).ToList();
 		// Each part's Amount is already its unit price times its Count, so two sections at 100
@@ -1351,9 +1350,9 @@ public sealed class StationBuilder {
 				Specs: [],
 				Description: null,
 				Resolution: null) {
-				Track = tq,
+				Track = trackQuote,
 				PricedInCurrencies = pricedIn,
-				// A track is built per order, so there is no single picture to look up (FR-25.17).
+				// A track is built per order, so there is no single picture to look up.
 				HasImageSlot = false
 			};
 	}
@@ -1383,7 +1382,7 @@ public sealed class StationBuilder {
 
 	/// <summary>
 	/// Substitute the section lengths (authored first, then the cap) into the line's authored
-	/// length text. The content file owns the phrasing (FR-16.2).
+	/// length text. The content file owns the phrasing.
 	/// </summary>
 	internal static string? FormatLengths(string? template, IReadOnlyList<int> lengths, int max) {
 		if (string.IsNullOrWhiteSpace(template)) {
@@ -1396,7 +1395,7 @@ public sealed class StationBuilder {
 	}
 
 	/// <summary>
-	/// The track reset notice travels with the selection (FR-22.24 / FR-22.8): non-null only while
+	/// The track reset notice travels with the selection: non-null only while
 	/// the axis is the track and the selection names where the reset starts.
 	/// </summary>
 	private static TrackReset? TrackResetFor(StationSelection selection, ConfiguratorStructure structure) {
@@ -1411,7 +1410,7 @@ public sealed class StationBuilder {
 	}
 
 	/// <summary>
-	/// The rotary axis accessory (§5d): the chosen variant, priced from its catalogue product,
+	/// The rotary axis accessory: the chosen variant, priced from its catalogue product,
 	/// with its identity figures and the choices the flyout offers.
 	/// </summary>
 	private StationLine BuildRotary(
@@ -1437,7 +1436,7 @@ public sealed class StationBuilder {
 
 		var copy = content.ExternalAxis;
 
-		// The choices ride ON the line (FR-25.19.a.c1, FR-25.22), so the flyout reads what the page
+		// The choices ride ON the line, so the flyout reads what the page
 		// is speaking from rather than re-deriving it.
 		var choices = rule.Variants.Select(v => {
 			var (a, p, _) = PriceOf(v.Product, null, false, catalog, selection.Currency);
